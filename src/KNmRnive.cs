@@ -477,8 +477,10 @@ namespace KNmRniveBD
     {
       g_valueA = valueA;
       g_valueB = valueB;
-      // Replaces the channel without closing the previous one; the endpoint arguments are saved
-      // first so InicializaServer can rebuild the same connection.
+      // Aborts the previous channel before replacing it, as a reconnect finds it broken; the
+      // endpoint arguments are saved first so InicializaServer can rebuild the same connection.
+      if (com != null)
+        ((IClientChannel)com).Abort();
       com = new ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB).Channel;
     }
 
