@@ -3,7 +3,6 @@ using Midas;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KactusDiscovery;
-using Microsoft.Win32;
 
 namespace KNmRniveBD
 {
@@ -504,7 +503,7 @@ namespace KNmRniveBD
   /// Extra operations exposed to COM beyond IAppServer. Members are listed in COM vtable order, so
   /// reordering them breaks existing clients.
   /// </summary>
-  [GuidAttribute("8461A3BB-1B7C-49AB-B0FD-5C40B0A28D9E")]
+  [Guid("8461A3BB-1B7C-49AB-B0FD-5C40B0A28D9E")]
   [ComVisible(true)]
   public interface IKNmRnive
   {
