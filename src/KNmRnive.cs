@@ -80,7 +80,7 @@ namespace KNmRniveBD
         Params = "";
       // The contract takes object[], so a single non-array value is wrapped: a scalar 5 becomes {
       // 5 }, and DBNull becomes { "" } through the line above.
-      object[] p2 = Params is object[] && !(Params is DBNull) ? (object[])Params : new object[] { Params };
+      object[] p2 = Params as object[] ?? new object[] { Params };
       object result;
       try
       {
@@ -242,9 +242,8 @@ namespace KNmRniveBD
         // reconnect. It is stored before the call, so a later login attempt that fails still
         // replaces what gets replayed.
         g_data_in = p_data_in;
-        var pDataIN = (object[])p_data_in;
         object[] pDataOUT;
-        var result = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+        var result = com.ProgramLogin((object[])p_data_in, out pDataOUT, out p_txtError);
         p_data_out = pDataOUT;
         return result;
       }
@@ -344,9 +343,8 @@ namespace KNmRniveBD
     {
       try
       {
-        var p1 = (object[])pArrPrograma;
         object[] pDataOUT1;
-        com.BuscarPathProgramaArreglo(p1, pStParams, pStTipUsua, pStCodUsua, out pDataOUT1);
+        com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT1);
         pDataOUT = pDataOUT1;
       }
       catch (FaultException ex) { throw new COMException(ex.Message); }
@@ -368,10 +366,7 @@ namespace KNmRniveBD
     {
       try
       {
-        var p1 = (object[])pDataIN;
-        int retorno;
-        retorno = com.GenerarRMT(p1);
-        return retorno;
+        return com.GenerarRMT((object[])pDataIN);
       }
       catch (FaultException ex) { throw new COMException(ex.Message); }
       catch (CommunicationException ex)
@@ -394,11 +389,7 @@ namespace KNmRniveBD
 
       try
       {
-
-        var p1 = (object[])pDataIN;
-
-        com.AsignaEmpresa(p1);
-
+        com.AsignaEmpresa((object[])pDataIN);
       }
       catch (FaultException ex) { throw new COMException(ex.Message); }
       catch (CommunicationException ex)
@@ -420,35 +411,25 @@ namespace KNmRniveBD
     {
       try
       {
-        var p1 = (object[])pDataIN;
-        
         object[] pDataOUT1;
-        int response;
-        response = com.EjecutarSQL(p1, out pDataOUT1, out pStError);
+        var response = com.EjecutarSQL((object[])pDataIN, out pDataOUT1, out pStError);
         pDataOUT = pDataOUT1;
         return response;
       }
       catch (FaultException ex) { throw new COMException(ex.Message); }
       catch (CommunicationException)
       {
-        // The input is cast again because p1 from the try block is not in scope in this catch.
         InicializaServer();
-        var p1 = (object[])pDataIN;
-
         object[] pDataOUT1;
-        int response;
-        response = com.EjecutarSQL(p1, out pDataOUT1, out pStError);
+        var response = com.EjecutarSQL((object[])pDataIN, out pDataOUT1, out pStError);
         pDataOUT = pDataOUT1;
         return response;
       }
       catch (TimeoutException)
       {
         InicializaServer();
-        var p1 = (object[])pDataIN;
-
         object[] pDataOUT1;
-        int response;
-        response = com.EjecutarSQL(p1, out pDataOUT1, out pStError);
+        var response = com.EjecutarSQL((object[])pDataIN, out pDataOUT1, out pStError);
         pDataOUT = pDataOUT1;
         return response;
 
